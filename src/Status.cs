@@ -1,0 +1,7 @@
+public enum Status {
+	Walking,
+	Climbing,
+	Falling,
+	Recovering,
+	Topout
+}
