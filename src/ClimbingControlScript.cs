@@ -147,6 +147,7 @@ public class ClimbingControlScript : MonoBehaviour {
 		GUIManager.instance.ToggleClimbUI(false);
 		
 		topoutScore.text = string.Empty;
+		numFalls = 0;
 		currentStatus = Status.Walking;
 	}
 	
@@ -317,6 +318,16 @@ public class ClimbingControlScript : MonoBehaviour {
 			FB.Feed(string.Empty, "http://apps.facebook.com/soloclimbing/?challenge_brag=" + (FB.IsLoggedIn ? FB.UserId : "guest"), "Play Solo and try to beat my climb!",
 				fbMessage, string.Empty, "http://www.studio.example/solo/images/icon256.jpg", string.Empty, string.Empty, string.Empty, string.Empty, null, null);
 		}
+		
+		// The falls counted belong to this climb, so the next one starts without them.
+		numFalls = 0;
+	}
+	
+	// Key presses are read once per frame here; FixedUpdate may run zero or several times in a frame.
+	void Update () {
+		if(Input.GetKeyDown(KeyCode.F)) {
+			headLamp.enabled = !headLamp.enabled;
+		}
 	}
 	
 	void FixedUpdate () {
@@ -334,10 +345,6 @@ public class ClimbingControlScript : MonoBehaviour {
 		if(currentBaseState.nameHash == recoverState) {
 			anim.SetBool("HitGround", false);
 			currentStatus = Status.Recovering;
-		}
-		
-		if(Input.GetKeyDown(KeyCode.F)) {
-			headLamp.enabled = !headLamp.enabled;
 		}
 		
 		if(currentStatus == Status.Climbing) {

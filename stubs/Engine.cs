@@ -1,5 +1,5 @@
-// Stand-in for the Unity 4 engine's loop (UnityEngine): the host calls Engine.Step for each fixed step of
-// 0.02 s, with the keys held during it. Also input, time, camera, light, audio, renderer, animator and debug,
+// Stand-in for the Unity 4 engine's loop (UnityEngine): the host calls Engine.Step for each frame, which has
+// one fixed step of 0.02 s unless the host asks for another count, with the keys held during it. Also input, time, camera, light, audio, renderer, animator and debug,
 // with only the members that the project calls. Nothing is drawn or heard.
 using System;
 using System.Collections;
@@ -31,8 +31,8 @@ namespace UnityEngine {
 			Random.generator = new System.Random(0);
 		}
 		
-		// One fixed step, in Unity's order.
-		public static void Step(IEnumerable<KeyCode> held, float scroll) {
+		// One frame, in Unity's order.
+		public static void Step(IEnumerable<KeyCode> held, float scroll, int fixedSteps = 1) {
 			lastKeys = keys;
 			keys = new HashSet<KeyCode>(held);
 			scrollWheel = scroll;
@@ -45,9 +45,11 @@ namespace UnityEngine {
 				b.started = true;
 				Call(b, "Start", null);
 			}
-			Send("FixedUpdate", null);
-			Springs();
-			Triggers();
+			for(int i = 0; i < fixedSteps; i++) {
+				Send("FixedUpdate", null);
+				Springs();
+				Triggers();
+			}
 			Send("Update", null);
 			foreach(Routine r in routines.ToArray()) {
 				if(time + 1e-4f >= r.wake) {

@@ -139,14 +139,20 @@ public class ClimbTests {
 		Assert.True(s.bars[0].value > tired);
 	}
 	
-	[Fact]
-	public void AnExhaustedHandFallsAndTheClimberGetsUpAgain() {
-		Scene s = Climb(new Scene(false));
+	// Hangs by the right hand on a difficulty-4 hold till it gives out.
+	static void Fall(Scene s) {
+		Climb(s);
 		Grab(s, 2, "D");
 		Grab(s, 1, "A S");
 		for(int i = 0; i < 800 && s.climber.CurrentStatus == Status.Climbing; i++) {
 			s.Run("1");
 		}
+	}
+	
+	[Fact]
+	public void AnExhaustedHandFallsAndTheClimberGetsUpAgain() {
+		Scene s = new Scene(false);
+		Fall(s);
 		Assert.Equal(Status.Falling, s.climber.CurrentStatus);
 		Assert.False(s.gui.climbUI.activeInHierarchy);
 		Assert.Null(GameObject.Find("Spine"));
@@ -159,6 +165,15 @@ public class ClimbTests {
 		Near(new Vector3(0, 0, 1.72f), s.climber.transform.position);
 		// Each fall costs 100 / 8 points: 836 over 5.4 s for 6 m.
 		Assert.Contains("FALLS: 1\nPOINTS: 928", ClimbTxt(s));
+		// A new climb counts only its own falls, once back down from the top (the stand-in has no gravity) or reset.
+		s.Run("30");
+		s.climber.transform.position = Vector3.zero;
+		Assert.Contains("FALLS: 0", ClimbTxt(s));
+		s.climber.ResetClimber();
+		Fall(s);
+		s.Run("40");
+		s.climber.ResetClimber();
+		Assert.Contains("FALLS: 0", ClimbTxt(s));
 	}
 	
 	[Fact]
@@ -220,6 +235,10 @@ public class ClimbTests {
 		Climb(s);
 		s.Run("1 F");
 		Assert.True(s.headLamp.enabled);
+		// A press in a frame with two fixed steps switches the lamp once.
+		s.Run("1");
+		Engine.Step(new[] { KeyCode.F }, 0, 2);
+		Assert.False(s.headLamp.enabled);
 	}
 	
 	[Fact]
