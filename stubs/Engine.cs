@@ -1,6 +1,7 @@
 // Stand-in for the Unity 4 engine's loop (UnityEngine): the host calls Engine.Step for each frame, which has
-// one fixed step of 0.02 s unless the host asks for another count, with the keys held during it. Also input, time, camera, light, audio, renderer, animator and debug,
-// with only the members that the project calls. Nothing is drawn or heard.
+// one fixed step of 0.02 s unless the host asks for another count, with the keys held during it. Also input,
+// time, camera, light, audio, renderer, animator and debug, with only the members that the project calls.
+// Nothing is drawn or heard.
 using System;
 using System.Collections;
 using System.Collections.Generic;

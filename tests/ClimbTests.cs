@@ -165,7 +165,8 @@ public class ClimbTests {
 		Near(new Vector3(0, 0, 1.72f), s.climber.transform.position);
 		// Each fall costs 100 / 8 points: 836 over 5.4 s for 6 m.
 		Assert.Contains("FALLS: 1\nPOINTS: 928", ClimbTxt(s));
-		// A new climb counts only its own falls, once back down from the top (the stand-in has no gravity) or reset.
+		// A new climb counts only its own falls, once the topout has ended and the climber is back down from the top
+		// (the stand-in has no gravity) or reset.
 		s.Run("30");
 		s.climber.transform.position = Vector3.zero;
 		Assert.Contains("FALLS: 0", ClimbTxt(s));
