@@ -482,15 +482,15 @@ public class ClimbingControlScript : MonoBehaviour {
 			
 			if(currentStatus == Status.Walking) {
 				// Vertical drives Speed and Horizontal drives Direction; Shift doubles Speed.
-				float curSpeed = Input.GetAxis("Horizontal");
-				float curDir = Input.GetAxis("Vertical");
+				float curDir = Input.GetAxis("Horizontal");
+				float curSpeed = Input.GetAxis("Vertical");
 				
 				if(Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)) {
-					curDir *= 2;
+					curSpeed *= 2;
 				}
 				
-				anim.SetFloat("Speed", curDir);
-				anim.SetFloat("Direction", curSpeed);
+				anim.SetFloat("Speed", curSpeed);
+				anim.SetFloat("Direction", curDir);
 			}
 		}
 	}
@@ -834,23 +834,23 @@ public class ClimbingControlScript : MonoBehaviour {
 		
 		Vector3 newPosition = Vector3.zero;
 		
-		float curDir = anim.GetFloat("Speed");
+		float curSpeed = anim.GetFloat("Speed");
 		if(currentStatus == Status.Walking) {
 			// Sprinting is doubled again here: full forward with Shift gives Speed 2 and moves the
 			// body 4 units per second.
-			if(curDir > 1) {
-				curDir *= 2;
+			if(curSpeed > 1) {
+				curSpeed *= 2;
 			}
 			
-			newPosition = Vector3.forward * curDir;
+			newPosition = Vector3.forward * curSpeed;
 			newPosition = transform.TransformDirection(newPosition);
 			
 			// Under Oculus, Direction turns the body at up to 100 degrees per second. Otherwise,
 			// moving forward eases the heading toward the camera's yaw.
 			if(GUIManager.instance.oculusEnabled) {
-				float curSpeed = anim.GetFloat("Direction");
-				transform.Rotate(Vector3.up, curSpeed * 100 * Time.deltaTime);
-			} else if(curDir > 0) {
+				float curDir = anim.GetFloat("Direction");
+				transform.Rotate(Vector3.up, curDir * 100 * Time.deltaTime);
+			} else if(curSpeed > 0) {
 				Vector3 lookDir = Quaternion.LookRotation(Camera.main.transform.forward).eulerAngles;
 				lookDir.x = 0; lookDir.z = 0;
 				
