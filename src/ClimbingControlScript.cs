@@ -359,7 +359,7 @@ public class ClimbingControlScript : MonoBehaviour {
 			// The body is reset to the rig each step, so the push-off below never accumulates.
 			transform.position = rigRoot.position;
 			
-			float bh = 0.05f;
+			float pushOff = 0.05f;
 			
 			RaycastHit hit = new RaycastHit();
 			
@@ -371,16 +371,16 @@ public class ClimbingControlScript : MonoBehaviour {
 				// The ray starts 2 units behind the head, so this works out to 0.1 minus the
 				// head-to-rock gap, never below 0.05. Example: a gap of 0.02 pushes the body out
 				// 0.08 along the normal.
-				bh = Mathf.Max(0.05f, 2.1f - Vector3.Distance(hit.point, hP));
+				pushOff = Mathf.Max(0.05f, 2.1f - Vector3.Distance(hit.point, hP));
 				
-				if(bh > 0) {
-					transform.position += hit.normal * bh;
+				if(pushOff > 0) {
+					transform.position += hit.normal * pushOff;
 				}
 				
 				Vector3 rockNormal = -hit.normal;
 								
-				Quaternion wtf = Quaternion.LookRotation(rockNormal, Vector3.up);
-				Vector3 climberAngles = wtf.eulerAngles;
+				Quaternion rockFacing = Quaternion.LookRotation(rockNormal, Vector3.up);
+				Vector3 climberAngles = rockFacing.eulerAngles;
 				Vector3 climberRotation = transform.rotation.eulerAngles;
 				 
 				// Only the pitch follows the wall; yaw and roll are kept.
@@ -583,11 +583,11 @@ public class ClimbingControlScript : MonoBehaviour {
 		
 		// A target whose point is Vector3.zero means "no hold". This test is used throughout the
 		// class, so a hold placed exactly at the world origin would read as empty.
-		float lefttDes = leftTarget.point != Vector3.zero ? 1 : 0;
-		leftWeight = Mathf.Lerp(leftWeight, lefttDes, Time.deltaTime * 3f);
+		float leftDes = leftTarget.point != Vector3.zero ? 1 : 0;
+		leftWeight = Mathf.Lerp(leftWeight, leftDes, Time.deltaTime * 3f);
 		
-		float righttDes = rightTarget.point != Vector3.zero ? 1 : 0.0f;
-		rightWeight = Mathf.Lerp(rightWeight, righttDes, Time.deltaTime * 3f);
+		float rightDes = rightTarget.point != Vector3.zero ? 1 : 0.0f;
+		rightWeight = Mathf.Lerp(rightWeight, rightDes, Time.deltaTime * 3f);
 		
 		float avgHandPower = (leftHandPower + rightHandPower) / 2;
 		
@@ -740,11 +740,11 @@ public class ClimbingControlScript : MonoBehaviour {
 		
 		foreach(Collider coll in Physics.OverlapSphere(pelvis.position, legReach, holdsMask)) {
 			Vector3 localPosition = transform.InverseTransformPoint(coll.transform.position);
-			bool handFilter = isLeft && localPosition.x > 0 || !isLeft && localPosition.x < 0;
+			bool otherSide = isLeft && localPosition.x > 0 || !isLeft && localPosition.x < 0;
 			
 			// Skips holds on the other side, holds above floor height, and holds either foot
 			// already uses.
-			if(handFilter || coll.transform.position.y > floorHeight || leftFootTarget.transform == coll.transform || rightFootTarget.transform == coll.transform) {
+			if(otherSide || coll.transform.position.y > floorHeight || leftFootTarget.transform == coll.transform || rightFootTarget.transform == coll.transform) {
 				continue;
 			}
 			
