@@ -641,9 +641,7 @@ public class ClimbingControlScript : MonoBehaviour {
 	}
 	
 	private void AdjustLook() {
-		Camera camera = Camera.main;
-		
-		Ray hitRay = camera.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
+		Ray hitRay = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0));
 		RaycastHit hit = new RaycastHit();
 		
 		if(Physics.Raycast(hitRay, out hit, 10.0f, rockMask)) {
@@ -861,8 +859,7 @@ public class ClimbingControlScript : MonoBehaviour {
 		} else if(currentStatus == Status.Falling) {
 			// A falling climber moves to the start point at 10 units per second instead of
 			// dropping under gravity.
-			Vector3 newVec = Vector3.MoveTowards(transform.position, climbStartPosition, Time.deltaTime * 10.0f);
-			transform.position = newVec;
+			transform.position = Vector3.MoveTowards(transform.position, climbStartPosition, Time.deltaTime * 10.0f);
 		}
 	}
 	
