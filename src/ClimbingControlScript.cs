@@ -849,10 +849,10 @@ public class ClimbingControlScript : MonoBehaviour {
 				float curDir = anim.GetFloat("Direction");
 				transform.Rotate(Vector3.up, curDir * 100 * Time.deltaTime);
 			} else if(curSpeed > 0) {
-				Vector3 lookDir = Quaternion.LookRotation(Camera.main.transform.forward).eulerAngles;
-				lookDir.x = 0; lookDir.z = 0;
+				Vector3 lookAngles = Quaternion.LookRotation(Camera.main.transform.forward).eulerAngles;
+				lookAngles.x = 0; lookAngles.z = 0;
 				
-				transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(lookDir), 5 * Time.deltaTime);
+				transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(lookAngles), 5 * Time.deltaTime);
 			}
 			
 			transform.position += newPosition * Time.deltaTime;
