@@ -61,7 +61,7 @@ namespace UnityEngine {
 				Call(b, "OnAnimatorMove", null);
 				Call(b, "OnAnimatorIK", 0);
 			}
-			time += Time.deltaTime;
+			time += Time.deltaTime * fixedSteps;
 		}
 		
 		internal static IEnumerable<T> Live<T>() {
